@@ -1,0 +1,5 @@
+public enum LoopType
+{
+    loop = 0,
+    pingPong = 1,
+}
