@@ -21,6 +21,7 @@ public class UI : MonoBehaviour {
 	public GameObject scorePanel;
 	public GameObject cellList;
 	public GameObject cellObject;
+	public string highscoreUrl = "https://highscores.example/handcleaner";
 
 	// Use this for initialization
 	void Start () {
@@ -98,7 +99,7 @@ public class UI : MonoBehaviour {
 		form.AddField("tag", inputText.text); 
 		form.AddField   ("define", distanceTraveled + string.Empty);
 
-		WWW download = new WWW ("https://highscores.example/handcleaner", form);
+		WWW download = new WWW (highscoreUrl, form);
 		yield return download;
 		if (!string.IsNullOrEmpty (download.error)) {
 			print ("Error downloading: " + download.error);

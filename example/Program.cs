@@ -1,0 +1,58 @@
+using System;
+using System.Linq;
+using UnityEngine;
+
+// The start: does the engine's part. Each input line holds keys for some frames (or waits, types a name, posts it);
+// after each line it prints what the screen shows.
+public static class Play
+{
+    static void Main(string[] args)
+    {
+        Scene.highscoreUrl = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("HIGHSCORE_URL");
+        Scene.Load();
+        string line;
+        while (!Engine.quit && (line = Console.ReadLine()) != null)
+        {
+            Line(line);
+            Console.WriteLine(Screen());
+        }
+    }
+
+    public static void Line(string line)
+    {
+        var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
+        int frames = 1;
+        if (words.FirstOrDefault() == "type")
+        {
+            UI.instance.inputfield.isFocused = true;
+            UI.instance.inputfield.text = line.Trim().Substring(4).Trim();
+            words.Clear();
+        }
+        else if (words.FirstOrDefault() == "post")
+        {
+            UI.instance.inputfield.isFocused = false;
+            UI.instance.PostScore();
+            words.Clear();
+        }
+        else if (words.Count > 0 && int.TryParse(words[^1], out frames))
+            words.RemoveAt(words.Count - 1);
+        else
+            frames = 1;
+        var keys = words.Where(w => w != "wait").Select(w => Enum.Parse<KeyCode>(w, true)).ToArray();
+        for (int i = 0; i < frames && !Engine.quit; i++) Engine.Step(keys);
+    }
+
+    public static string Screen()
+    {
+        var body = Scene.ship.GetComponent<Rigidbody>();
+        string screen = $"t={Time.time:F2}s ship {Scene.ship.transform.position} speed {body.velocity.magnitude:F1} motherships {Scene.levels.Sum(l => l.obstacles.Count)}\n{Scene.ui.text.text}";
+        if (Scene.ui.gameover.alpha > 0) screen += "\n" + Scene.ui.gameover.text;
+        if (Scene.ui.panel.activeSelf) screen += "\nNAME: " + Scene.ui.inputText.text;
+        for (int i = 0; i < Scene.ui.cellList.transform.childCount; i++)
+        {
+            var cell = Scene.ui.cellList.transform.GetChild(i).GetComponent<ScoreCell>();
+            screen += $"\n{cell.name.text} {cell.score.text}";
+        }
+        return screen;
+    }
+}

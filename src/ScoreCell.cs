@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ScoreCell : MonoBehaviour {
+    public Text name;
+    public Text score;
+}
