@@ -24,14 +24,14 @@ public static class Play
         int frames = 1;
         if (words.FirstOrDefault() == "type")
         {
-            UI.instance.inputfield.isFocused = true;
-            UI.instance.inputfield.text = line.Trim().Substring(4).Trim();
+            Scene.ui.inputfield.isFocused = true;
+            Scene.ui.inputfield.text = line.Trim().Substring(4).Trim();
             words.Clear();
         }
         else if (words.FirstOrDefault() == "post")
         {
-            UI.instance.inputfield.isFocused = false;
-            UI.instance.PostScore();
+            Scene.ui.inputfield.isFocused = false;
+            Scene.ui.PostScore();
             words.Clear();
         }
         else if (words.Count > 0 && int.TryParse(words[^1], out frames))

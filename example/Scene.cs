@@ -10,6 +10,8 @@ public static class Scene
     public static GameObject ship;
     public static UI ui;
     public static LevelController[] levels;
+    public static ProtoWater water;
+    public static SimpleMove spinner;
 
     public static void Load()
     {
@@ -66,17 +68,17 @@ public static class Scene
         follow.target = ship.transform;
         follow.distance = 8;
 
-        var water = new GameObject("Water");
-        water.transform.position = new Vector3(-200, 0, -200);
-        water.AddComponent<MeshFilter>();
-        var waterCollider = water.AddComponent<BoxCollider>();
+        var sea = new GameObject("Water");
+        sea.transform.position = new Vector3(-200, 0, -200);
+        sea.AddComponent<MeshFilter>();
+        var waterCollider = sea.AddComponent<BoxCollider>();
         waterCollider.isTrigger = true;
         waterCollider.center = new Vector3(200, -0.5f, 200);
         waterCollider.size = new Vector3(400, 1, 400);
-        var proto = water.AddComponent<ProtoWater>();
-        proto.size = 400;
-        proto.numQuads = 20;
-        proto.centerOn = ship.transform;
+        water = sea.AddComponent<ProtoWater>();
+        water.size = 400;
+        water.numQuads = 20;
+        water.centerOn = ship.transform;
 
         levels = new LevelController[2];
         for (int i = 0; i < 2; i++)
@@ -122,7 +124,7 @@ public static class Scene
         Engine.Prefab(ui.cellObject);
         if (highscoreUrl != null) ui.highscoreUrl = highscoreUrl;
 
-        var spinner = new GameObject("SimpleMove").AddComponent<SimpleMove>();
+        spinner = new GameObject("SimpleMove").AddComponent<SimpleMove>();
         spinner.rotation = new Vector3(0, 1, 0);
         spinner.move = 0.1f;
     }

@@ -113,7 +113,7 @@ public class ProtoWater : MonoBehaviour {
 	}
 
 	int coordToIndex(int x, int z) {
-		return x + z * numQuads;
+		return x + z * (numQuads + 1);
 	}
 
 	int coordToQuadIndex(int x, int z) {

@@ -7,159 +7,143 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 
-namespace UnityEngine
+namespace UnityEngine;
+
+public static class Engine
 {
-    public static class Engine
-    {
-        internal static readonly List<GameObject> scene = new List<GameObject>();
-        internal static readonly List<GameObject> destroying = new List<GameObject>();
-        internal static readonly List<(MonoBehaviour owner, string method, float time)> invokes = new List<(MonoBehaviour, string, float)>();
-        internal static readonly List<(MonoBehaviour owner, IEnumerator routine)> coroutines = new List<(MonoBehaviour, IEnumerator)>();
-        public static readonly Dictionary<int, Action> levels = new Dictionary<int, Action>();
-        internal static int pendingLevel = -1;
-        public static bool quit;
+    internal static readonly List<GameObject> scene = new List<GameObject>(), destroying = new List<GameObject>();
+    internal static readonly List<(MonoBehaviour owner, string method, float time)> invokes = new List<(MonoBehaviour, string, float)>();
+    internal static readonly List<(MonoBehaviour owner, IEnumerator routine)> coroutines = new List<(MonoBehaviour, IEnumerator)>();
+    public static readonly Dictionary<int, Action> levels = new Dictionary<int, Action>();
+    internal static int pendingLevel = -1;
+    public static bool quit;
 
-        // takes a prefab out of the scene: only its clones run
-        public static void Prefab(GameObject go)
+    // takes a prefab out of the scene: only its clones run
+    public static void Prefab(GameObject go)
+    {
+        scene.Remove(go);
+        foreach (var child in go.transform.children) Prefab(child.gameObject);
+    }
+
+    public static void Load(int level)
+    {
+        foreach (var go in scene.ToList()) Remove(go);
+        invokes.Clear();
+        coroutines.Clear();
+        levels[level]();
+    }
+
+    static void Remove(GameObject go)
+    {
+        go.Disable();
+        go.destroyed = true;
+        scene.Remove(go);
+    }
+
+    public static void Step(params KeyCode[] keys)
+    {
+        Input.previous = Input.held;
+        Input.held = new HashSet<KeyCode>(keys);
+        var behaviours = scene.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
+        foreach (var m in behaviours.Where(m => !m.started && Live(m)))
         {
-            scene.Remove(go);
-            foreach (var child in go.transform.children) Prefab(child.gameObject);
+            m.started = true;
+            m.start?.Invoke();
         }
-
-        public static void Load(int level)
+        Run(behaviours, m => m.fixedUpdate);
+        Physics.Step();
+        Run(behaviours, m => m.update);
+        foreach (var i in invokes.Where(i => i.time <= Time.time).ToList())
+            if (invokes.Remove(i) && !i.owner.gameObject.destroyed) i.owner.Send(i.method);
+        foreach (var c in coroutines.ToList())
         {
-            foreach (var go in scene.ToList())
-            {
-                if (go.activeInHierarchy) go.SendDisable();
-                go.destroyed = true;
-            }
-            scene.Clear();
-            invokes.Clear();
-            coroutines.Clear();
-            levels[level]();
+            (c.routine.Current as WWW)?.Wait();
+            if (!Live(c.owner) || !c.routine.MoveNext()) coroutines.Remove(c);
         }
-
-        public static void Step(params KeyCode[] keys)
+        Run(behaviours, m => m.lateUpdate);
+        foreach (var go in destroying.ToList())
         {
-            Input.previous = Input.held;
-            Input.held = new HashSet<KeyCode>(keys);
-            var behaviours = scene.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
-            foreach (var m in behaviours.Where(m => !m.started && Live(m)))
-            {
-                m.started = true;
-                m.start?.Invoke();
-            }
-            Run(behaviours, m => m.fixedUpdate);
-            Physics.Step();
-            Run(behaviours, m => m.update);
-            foreach (var i in invokes.Where(i => i.time <= Time.time).ToList())
-            {
-                invokes.Remove(i);
-                if (!i.owner.gameObject.destroyed) i.owner.Send(i.method);
-            }
-            foreach (var c in coroutines.ToList())
-            {
-                (c.routine.Current as WWW)?.Wait();
-                if (!Live(c.owner) || !c.routine.MoveNext()) coroutines.Remove(c);
-            }
-            Run(behaviours, m => m.lateUpdate);
-            foreach (var go in destroying.ToList())
-            {
-                if (go.activeInHierarchy) go.SendDisable();
-                go.transform.parent = null;
-                foreach (var t in go.Tree()) { t.gameObject.destroyed = true; scene.Remove(t.gameObject); }
-            }
-            destroying.Clear();
-            Time.frameCount++;
-            if (pendingLevel >= 0)
-            {
-                int level = pendingLevel;
-                pendingLevel = -1;
-                Load(level);
-            }
+            go.transform.parent = null;
+            foreach (var t in Tree(go.transform).ToList()) Remove(t.gameObject);
         }
-
-        static bool Live(MonoBehaviour m) => !m.gameObject.destroyed && m.gameObject.activeInHierarchy;
-
-        static void Run(List<MonoBehaviour> behaviours, Func<MonoBehaviour, Action> message)
-        {
-            foreach (var m in behaviours)
-                if (m.started && Live(m)) message(m)?.Invoke();
-        }
-
-        static IEnumerable<Transform> Tree(this GameObject go) =>
-            go.transform.children.ToList().SelectMany(c => c.gameObject.Tree()).Prepend(go.transform);
+        destroying.Clear();
+        Time.frameCount++;
+        if (pendingLevel >= 0) Load(pendingLevel);
+        pendingLevel = -1;
     }
 
-    public static class Time
+    internal static IEnumerable<Transform> Tree(Transform t) => t.children.SelectMany(Tree).Prepend(t);
+    static bool Live(MonoBehaviour m) => !m.gameObject.destroyed && m.gameObject.activeInHierarchy;
+
+    static void Run(List<MonoBehaviour> behaviours, Func<MonoBehaviour, Action> message)
     {
-        internal static int frameCount;
-        public static float time => frameCount * 0.02f;
-        public static float deltaTime => 0.02f;
+        foreach (var m in behaviours) if (m.started && Live(m)) message(m)?.Invoke();
     }
-
-    public enum KeyCode { None, W, A, S, D, Q, E, H, Space, Escape, UpArrow, DownArrow, LeftArrow, RightArrow }
-
-    public static class Input
-    {
-        internal static HashSet<KeyCode> held = new HashSet<KeyCode>(), previous = new HashSet<KeyCode>();
-        public static bool GetKey(KeyCode key) => held.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => held.Contains(key) && !previous.Contains(key);
-
-        public static float GetAxis(string axisName)
-        {
-            bool vertical = axisName == "Vertical";
-            float plus = GetKey(vertical ? KeyCode.W : KeyCode.D) || GetKey(vertical ? KeyCode.UpArrow : KeyCode.RightArrow) ? 1 : 0;
-            float minus = GetKey(vertical ? KeyCode.S : KeyCode.A) || GetKey(vertical ? KeyCode.DownArrow : KeyCode.LeftArrow) ? 1 : 0;
-            return plus - minus;
-        }
-    }
-
-    public static class Application
-    {
-        public static void Quit() => Engine.quit = true;
-        public static void LoadLevel(int index) => Engine.pendingLevel = index;
-    }
-
-    public static class Debug
-    {
-        public static void Log(object message) => Console.Error.WriteLine(message);
-    }
-
-    public class WWWForm
-    {
-        internal readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
-        public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value));
-    }
-
-    // a real HTTP POST of the url-encoded form
-    public class WWW
-    {
-        static readonly HttpClient client = new HttpClient();
-        readonly Task request;
-        public string text { get; private set; }
-        public string error { get; private set; }
-
-        public WWW(string url, WWWForm form) => request = Post(url, form);
-
-        async Task Post(string url, WWWForm form)
-        {
-            try
-            {
-                var response = await client.PostAsync(url, new FormUrlEncodedContent(form.fields));
-                text = await response.Content.ReadAsStringAsync();
-                if (!response.IsSuccessStatusCode) error = (int)response.StatusCode + " " + response.ReasonPhrase;
-            }
-            catch (Exception e)
-            {
-                error = e.Message;
-            }
-        }
-
-        internal void Wait() => request.Wait();
-    }
-
-    public struct LayerMask { }
-
-    public class HideInInspector : Attribute { }
 }
+
+public static class Time
+{
+    internal static int frameCount;
+    public static float time => frameCount * deltaTime;
+    public static float deltaTime => 0.02f;
+}
+
+public enum KeyCode { None, W, A, S, D, Q, E, H, Space, Escape, UpArrow, DownArrow, LeftArrow, RightArrow }
+
+public static class Input
+{
+    internal static HashSet<KeyCode> held = new HashSet<KeyCode>(), previous = held;
+    public static bool GetKey(KeyCode key) => held.Contains(key);
+    public static bool GetKeyDown(KeyCode key) => held.Contains(key) && !previous.Contains(key);
+
+    public static float GetAxis(string axisName) => axisName == "Vertical"
+        ? Axis(KeyCode.W, KeyCode.UpArrow) - Axis(KeyCode.S, KeyCode.DownArrow)
+        : Axis(KeyCode.D, KeyCode.RightArrow) - Axis(KeyCode.A, KeyCode.LeftArrow);
+    static float Axis(KeyCode key, KeyCode arrow) => GetKey(key) || GetKey(arrow) ? 1 : 0;
+}
+
+public static class Application
+{
+    public static void Quit() => Engine.quit = true;
+    public static void LoadLevel(int index) => Engine.pendingLevel = index;
+}
+
+public static class Debug
+{
+    public static void Log(object message) => Console.Error.WriteLine(message);
+}
+
+public class WWWForm
+{
+    internal readonly Dictionary<string, string> fields = new Dictionary<string, string>();
+    public void AddField(string fieldName, string value) => fields[fieldName] = value;
+}
+
+// a real HTTP POST of the url-encoded form
+public class WWW
+{
+    static readonly HttpClient client = new HttpClient();
+    readonly Task request;
+    public string text { get; private set; }
+    public string error { get; private set; }
+    public WWW(string url, WWWForm form) => request = Post(url, form);
+    internal void Wait() => request.Wait();
+
+    async Task Post(string url, WWWForm form)
+    {
+        try
+        {
+            var response = await client.PostAsync(url, new FormUrlEncodedContent(form.fields));
+            text = await response.Content.ReadAsStringAsync();
+            if (!response.IsSuccessStatusCode) error = (int)response.StatusCode + " " + response.ReasonPhrase;
+        }
+        catch (Exception e)
+        {
+            error = e.Message;
+        }
+    }
+}
+
+public struct LayerMask { }
+
+public class HideInInspector : Attribute { }

@@ -3,64 +3,58 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace UnityEngine
+namespace UnityEngine;
+
+public class Camera : Component
 {
-    public class Camera : Component
+    public float fieldOfView = 60, orthographicSize = 5;
+    public static Camera main => Engine.scene.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null);
+}
+
+public class Material : Object
+{
+    internal Renderer owner;
+    Dictionary<string, float> floats = new Dictionary<string, float>();
+    public Color color = new Color(1, 1, 1);
+    public void SetFloat(string name, float value) => floats[name] = value;
+    public float GetFloat(string name) => floats.GetValueOrDefault(name);
+
+    internal Material Copy(Renderer renderer)
     {
-        public float fieldOfView = 60, orthographicSize = 5;
-        public static Camera main => Engine.scene.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null);
+        var m = (Material)MemberwiseClone();
+        m.floats = new Dictionary<string, float>(floats);
+        m.owner = renderer;
+        return m;
     }
+}
 
-    public class Material : Object
-    {
-        internal Renderer owner;
-        Dictionary<string, float> floats = new Dictionary<string, float>();
-        public Color color = new Color(1, 1, 1);
-        public void SetFloat(string propertyName, float value) => floats[propertyName] = value;
-        public float GetFloat(string propertyName) => floats.TryGetValue(propertyName, out float v) ? v : 0;
+public class Renderer : Component
+{
+    Material shared;
+    // as in Unity, the material is the renderer's own: a clone's renderer gets a copy of it
+    public Material material => shared?.owner == this ? shared : shared = (shared ?? new Material()).Copy(this);
+}
 
-        internal Material Copy(Renderer renderer)
-        {
-            var m = (Material)MemberwiseClone();
-            m.floats = new Dictionary<string, float>(floats);
-            m.owner = renderer;
-            return m;
-        }
-    }
+public class MeshRenderer : Renderer { }
 
-    public class Renderer : Component
-    {
-        Material shared;
-        // as in Unity, the material is the renderer's own: a clone's renderer gets a copy of it
-        public Material material
-        {
-            get => shared?.owner == this ? shared : shared = (shared ?? new Material()).Copy(this);
-            set => shared = value;
-        }
-    }
+public class TrailRenderer : Renderer
+{
+    public float startWidth;
+}
 
-    public class MeshRenderer : Renderer { }
+public class ParticleSystem : Component
+{
+    public float emissionRate;
+}
 
-    public class TrailRenderer : Renderer
-    {
-        public float startWidth;
-    }
+public class MeshFilter : Component
+{
+    public Mesh mesh;
+}
 
-    public class ParticleSystem : Component
-    {
-        public float emissionRate;
-    }
-
-    public class MeshFilter : Component
-    {
-        public Mesh mesh;
-    }
-
-    public class Mesh : Object
-    {
-        Vector3[] points = new Vector3[0];
-        public Vector3[] vertices { get => (Vector3[])points.Clone(); set => points = (Vector3[])value.Clone(); }
-        public int[] triangles { get; set; }
-        public void RecalculateNormals() { } // nothing is drawn
-    }
+public class Mesh : Object
+{
+    public Vector3[] vertices;
+    public int[] triangles;
+    public void RecalculateNormals() { } // nothing is drawn
 }
