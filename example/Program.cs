@@ -21,24 +21,16 @@ public static class Play
     public static void Line(string line)
     {
         var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
-        int frames = 1;
-        if (words.FirstOrDefault() == "type")
+        string command = words.FirstOrDefault();
+        if (command == "type" || command == "post")
         {
-            Scene.ui.inputfield.isFocused = true;
-            Scene.ui.inputfield.text = line.Trim().Substring(4).Trim();
+            Scene.ui.inputfield.isFocused = command == "type";
+            if (command == "type") Scene.ui.inputfield.text = line.Trim().Substring(4).Trim();
+            else Scene.ui.PostScore();
             words.Clear();
         }
-        else if (words.FirstOrDefault() == "post")
-        {
-            Scene.ui.inputfield.isFocused = false;
-            Scene.ui.PostScore();
-            words.Clear();
-        }
-        else if (words.Count > 0 && int.TryParse(words[^1], out frames))
-            words.RemoveAt(words.Count - 1);
-        else
-            frames = 1;
-        var keys = words.Where(w => w != "wait").Select(w => Enum.Parse<KeyCode>(w, true)).ToArray();
+        var keys = words.Where(w => !char.IsDigit(w[0]) && w != "wait").Select(w => Enum.Parse<KeyCode>(w, true)).ToArray();
+        int frames = int.TryParse(words.LastOrDefault(), out int n) ? n : 1;
         for (int i = 0; i < frames && !Engine.quit; i++) Engine.Step(keys);
     }
 

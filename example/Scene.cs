@@ -19,7 +19,7 @@ public static class Scene
         Engine.Load(0);
     }
 
-    static GameObject Child(GameObject parent, string name, Vector3 localPosition)
+    static GameObject Child(GameObject parent, string name, Vector3 localPosition = default)
     {
         var go = new GameObject(name);
         go.transform.parent = parent.transform;
@@ -27,16 +27,10 @@ public static class Scene
         return go;
     }
 
-    static Transform[] HoverPoints(GameObject parent, float x, float z)
-    {
-        return new[] { new Vector3(-x, 0, -z), new Vector3(x, 0, -z), new Vector3(-x, 0, z), new Vector3(x, 0, z) }
-            .Select(p => Child(parent, "HoverPoint", p).transform).ToArray();
-    }
+    static Transform[] HoverPoints(GameObject parent, float x, float z) =>
+        new[] { -1, 1 }.SelectMany(i => new[] { -1, 1 }.Select(k => Child(parent, "HoverPoint", new Vector3(i * x, 0, k * z)).transform)).ToArray();
 
-    static Text Label(GameObject parent, string name)
-    {
-        return Child(parent, name, Vector3.zero).AddComponent<Text>();
-    }
+    static Text Label(GameObject parent, string name) => Child(parent, name).AddComponent<Text>();
 
     static void Build()
     {
@@ -49,8 +43,7 @@ public static class Scene
         body.drag = 0.5f;
         body.angularDrag = 3;
         ship.AddComponent<BoxCollider>().size = new Vector3(2, 1, 4);
-        var model = Child(ship, "Model", Vector3.zero);
-        model.AddComponent<MeshRenderer>();
+        var model = Child(ship, "Model");
         var splashes = new[] { Child(ship, "Splash", new Vector3(-1, -1, -1)), Child(ship, "Splash", new Vector3(1, -1, -1)) };
         var motor = ship.AddComponent<HoverMotor>();
         motor.shipModel = model;
@@ -61,12 +54,9 @@ public static class Scene
         ship.AddComponent<BeatObserver>().synchronizer = sync;
         ship.AddComponent<Player>();
 
-        var cameraObject = new GameObject("Main Camera");
-        cameraObject.transform.position = new Vector3(0, 6.37f, -8);
-        var camera = cameraObject.AddComponent<Camera>();
-        var follow = cameraObject.AddComponent<SmoothFollow2>();
+        var camera = new GameObject("Main Camera").AddComponent<Camera>();
+        var follow = camera.gameObject.AddComponent<SmoothFollow2>();
         follow.target = ship.transform;
-        follow.distance = 8;
 
         var sea = new GameObject("Water");
         sea.transform.position = new Vector3(-200, 0, -200);
@@ -88,7 +78,7 @@ public static class Scene
             prefabBody.drag = 1;
             prefabBody.angularDrag = 3;
             prefab.AddComponent<BoxCollider>().size = new Vector3(30, 8, 60);
-            var hull = Child(prefab, "Hull", Vector3.zero);
+            var hull = Child(prefab, "Hull");
             hull.transform.localScale = new Vector3(30, 30, 30);
             var hover = prefab.AddComponent<HoverMotorMotherShip>();
             hover.hoverPoints = HoverPoints(prefab, 10, 20);
@@ -111,12 +101,12 @@ public static class Scene
         ui.measureTarget = ship;
         ui.text = Label(canvas, "HUD");
         ui.gameover = Label(canvas, "GameOver");
-        ui.panel = Child(canvas, "NamePanel", Vector3.zero);
+        ui.panel = Child(canvas, "NamePanel");
         ui.inputfield = ui.panel.AddComponent<InputField>();
         ui.inputText = ui.inputfield.textComponent = Label(ui.panel, "Name");
         ui.inputfield.onValueChanged = name => ui.NameChange();
-        ui.scorePanel = Child(canvas, "ScorePanel", Vector3.zero);
-        ui.cellList = Child(ui.scorePanel, "Cells", Vector3.zero);
+        ui.scorePanel = Child(canvas, "ScorePanel");
+        ui.cellList = Child(ui.scorePanel, "Cells");
         ui.cellObject = new GameObject("ScoreCell");
         var cell = ui.cellObject.AddComponent<ScoreCell>();
         cell.name = Label(ui.cellObject, "Name");
@@ -125,7 +115,7 @@ public static class Scene
         if (highscoreUrl != null) ui.highscoreUrl = highscoreUrl;
 
         spinner = new GameObject("SimpleMove").AddComponent<SimpleMove>();
-        spinner.rotation = new Vector3(0, 1, 0);
+        spinner.rotation = Vector3.up;
         spinner.move = 0.1f;
     }
 
