@@ -21,8 +21,7 @@ public static class Engine
     // takes a prefab out of the scene: only its clones run
     public static void Prefab(GameObject go)
     {
-        scene.Remove(go);
-        foreach (var child in go.transform.children) Prefab(child.gameObject);
+        foreach (var t in Tree(go.transform)) scene.Remove(t.gameObject);
     }
 
     public static void Load(int level)
@@ -44,7 +43,7 @@ public static class Engine
     {
         Input.previous = Input.held;
         Input.held = new HashSet<KeyCode>(keys);
-        var behaviours = scene.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
+        var behaviours = Active<MonoBehaviour>().ToList();
         foreach (var m in behaviours.Where(m => !m.started && Live(m)))
         {
             m.started = true;
@@ -72,6 +71,7 @@ public static class Engine
         pendingLevel = -1;
     }
 
+    internal static IEnumerable<T> Active<T>() => scene.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>());
     internal static IEnumerable<Transform> Tree(Transform t) => t.children.SelectMany(Tree).Prepend(t);
     static bool Live(MonoBehaviour m) => !m.gameObject.destroyed && m.gameObject.activeInHierarchy;
 

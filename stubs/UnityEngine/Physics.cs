@@ -74,13 +74,11 @@ public static class Physics
     public static Vector3 gravity = new Vector3(0, -9.81f, 0);
     static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
-    static IEnumerable<T> Active<T>() => Engine.scene.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>());
-
     internal static void Step()
     {
-        foreach (var body in Active<Rigidbody>().ToList()) body.Integrate(Time.deltaTime);
+        foreach (var body in Engine.Active<Rigidbody>().ToList()) body.Integrate(Time.deltaTime);
         // sweep along x over the solid colliders' bounds
-        var solid = Active<Collider>().Where(c => !c.isTrigger).Select(c => (collider: c, bounds: c.bounds)).OrderBy(s => s.bounds.min.x).ToList();
+        var solid = Engine.Active<Collider>().Where(c => !c.isTrigger).Select(c => (collider: c, bounds: c.bounds)).OrderBy(s => s.bounds.min.x).ToList();
         var now = new HashSet<(Collider, Collider)>();
         for (int i = 0; i < solid.Count; i++)
             for (int j = i + 1; j < solid.Count && solid[j].bounds.min.x <= solid[i].bounds.max.x; j++)
@@ -106,12 +104,15 @@ public static class Physics
     {
         hitInfo = new RaycastHit();
         float nearest = float.MaxValue;
-        foreach (var c in Active<Collider>())
-            if (!c.bounds.Contains(origin) && c.bounds.IntersectRay(new Ray(origin, direction), out float d) && d < nearest)
+        foreach (var c in Engine.Active<Collider>())
+        {
+            Bounds b = c.bounds;
+            if (!b.Contains(origin) && b.IntersectRay(new Ray(origin, direction), out float d) && d < nearest)
             {
                 nearest = d;
                 hitInfo = new RaycastHit { point = origin + direction.normalized * d, collider = c };
             }
+        }
         return hitInfo.collider != null;
     }
 }

@@ -8,7 +8,7 @@ namespace UnityEngine;
 public class Camera : Component
 {
     public float fieldOfView = 60, orthographicSize = 5;
-    public static Camera main => Engine.scene.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null);
+    public static Camera main => Engine.Active<Camera>().FirstOrDefault();
 }
 
 public class Material : Object
