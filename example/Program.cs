@@ -26,7 +26,7 @@ public static class Play
         {
             Scene.ui.inputfield.isFocused = command == "type";
             if (command == "type") Scene.ui.inputfield.text = line.Trim().Substring(4).Trim();
-            else Scene.ui.PostScore();
+            else if (Scene.ui.panel.activeSelf) Scene.ui.PostScore();
             words.Clear();
         }
         var keys = words.Where(w => !char.IsDigit(w[0]) && w != "wait").Select(w => Enum.Parse<KeyCode>(w, true)).ToArray();

@@ -103,7 +103,7 @@ public class ProtoWater : MonoBehaviour {
 		// The awful slow way...
 		for(int z = 0; z < numQuads + 1; z++) {
 			for(int x = 0; x < numQuads + 1; x++) {
-				float height = Mathf.Sin(timeOffsets[coordToIndex(x, z)] / 2f) * 1.2f;
+				float height = Mathf.Sin((Time.time + timeOffsets[coordToIndex(x, z)]) / 2f) * 1.2f;
 				setHeightCorner(x, z, height);
 			}
 		}

@@ -50,8 +50,8 @@ public class UI : MonoBehaviour {
             if(!gover)
             {
                 gameover.text = "THANKS FOR PLAYING\nSCORE: " + (distanceTraveled / 1000f).ToString("F2") + "km\nPRESS 'H' TO RESTART";
+                panel.SetActive(true);
             }
-            panel.SetActive(true);
             
             gameover.CrossFadeAlpha(1, 1, true);
             gover = true;
@@ -73,6 +73,8 @@ public class UI : MonoBehaviour {
     }
 
     public void GameOver() {
+        if(!gover)
+            panel.SetActive(true);
         gover = true;
         gameover.text = "GAME OVER\nSCORE: " + (distanceTraveled / 1000f).ToString("F2") + "km\nPRESS 'H' TO RESTART";
     }

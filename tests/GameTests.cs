@@ -33,6 +33,13 @@ public class GameTests
         foreach (var level in Scene.levels) level.obstacleContainer.SetActive(false);
     }
 
+    static void Crash()
+    {
+        Play.Line("wait");
+        Scene.levels[0].obstacles[0].transform.position = Ship.position;
+        Play.Line("wait 2");
+    }
+
     [Fact]
     public void ShipHoversThrustsTurnsRollsAndBoosts()
     {
@@ -65,9 +72,7 @@ public class GameTests
     [Fact]
     public void TouchingAMothershipEndsTheRunAndTheControls()
     {
-        Play.Line("wait");
-        Scene.levels[0].obstacles[0].transform.position = Ship.position + Vector3.forward * 20;
-        Play.Line("wait 2");
+        Crash();
         Assert.Matches(@"^GAME OVER\nSCORE: \d+\.\d\dkm\nPRESS 'H' TO RESTART$", Scene.ui.gameover.text);
         float yaw = Ship.eulerAngles.y;
         Play.Line("W D Space 50");
@@ -153,15 +158,19 @@ public class GameTests
     {
         var server = HighscoreServer.Start(FreePort());
         Play.Line("W 50");
+        Crash();
         Play.Line("post");
         Assert.Empty(Cells());
         Play.Line("type ALICE");
         Play.Line("post");
+        Play.Line("post");
         Assert.Matches(@"^1\. ALICE 0\.\d\dkm$", Cells().Single());
+        Play.Line("H");
         Play.Line("W 100");
+        Crash();
         Play.Line("type BOB");
         Play.Line("post");
-        Assert.Equal(new[] { "1. BOB", "2. ALICE" }, Cells().Skip(1).Select(c => c.Substring(0, c.LastIndexOf(' '))));
+        Assert.Equal(new[] { "1. BOB", "2. ALICE" }, Cells().Select(c => c.Substring(0, c.LastIndexOf(' '))));
         server.Stop();
     }
 
@@ -171,6 +180,7 @@ public class GameTests
         int port = FreePort();
         var log = new StringWriter();
         Console.SetError(log);
+        Crash();
         Play.Line("type CAROL");
         Play.Line("post");
         Play.Line("wait 250");
@@ -201,16 +211,17 @@ public class GameTests
     }
 
     [Fact]
-    public void WaterShiftsUnderTheShipCarryingItsWaves()
+    public void WaterWavesAndShiftsUnderTheShipCarryingItsWaves()
     {
         var water = Scene.water;
         Play.Line("wait");
         float[] offsets = (float[])water.timeOffsets.Clone(), heights = water.vertices.Select(v => v.y).ToArray();
+        Play.Line("wait");
+        Assert.NotEqual(heights, water.vertices.Select(v => v.y));
         Play.Line("W 30");
         Assert.Equal(-180, water.transform.position.z, 3);
         for (int z = 0; z < 20; z++)
             for (int x = 0; x <= 20; x++) Assert.Equal(offsets[x + (z + 1) * 21], water.timeOffsets[x + z * 21]);
-        Assert.NotEqual(heights, water.vertices.Select(v => v.y));
     }
 
     [Fact]
