@@ -42,8 +42,8 @@ public class UI : MonoBehaviour {
     // Update is called once per frame
     void Update () {
 
-        float save33 = timeRemaining - (Time.time - startTime);
-        if(save33 <= 0 || gover) {
+        float timeLeft = timeRemaining - (Time.time - startTime);
+        if(timeLeft <= 0 || gover) {
 
             
 			text.text = "DON'T PANIC\nYOU TRAVELED " + (distanceTraveled/1000f).ToString("F2") + "km\nCONGRATS";
@@ -61,7 +61,7 @@ public class UI : MonoBehaviour {
 
             previousLocation = measureTarget.transform.position;
 
-			text.text = "TRAVELED:\t" + (distanceTraveled/1000f).ToString("F2") + "km\nREMAINING:\t" + save33.ToString("F2") + "s";
+			text.text = "TRAVELED:\t" + (distanceTraveled/1000f).ToString("F2") + "km\nREMAINING:\t" + timeLeft.ToString("F2") + "s";
         }
 	}
 
@@ -113,12 +113,12 @@ public class UI : MonoBehaviour {
 
 			JSONArray scoreArray = JSON.Parse(download.text).AsArray;
 
-			foreach(JSONNode jnn in scoreArray) {
+			foreach(JSONNode entry in scoreArray) {
 				GameObject go = (GameObject)Instantiate(cellObject);
 				ScoreCell cell = go.GetComponent<ScoreCell>();
 
-                cell.name.text = c + ". " + (string)jnn["name"];
-				cell.score.text = (jnn["score"].AsFloat / 1000f).ToString("F2") + "km";
+                cell.name.text = c + ". " + (string)entry["name"];
+				cell.score.text = (entry["score"].AsFloat / 1000f).ToString("F2") + "km";
 				
 				go.transform.SetParent(cellList.transform);
                 c++;
