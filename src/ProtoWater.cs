@@ -18,7 +18,7 @@ public class ProtoWater : MonoBehaviour {
 
 	float quadSize {
 		get {
-			return (size / (float)numQuads);
+			return (size / numQuads);
 		}
 	}
 
